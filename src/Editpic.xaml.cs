@@ -292,7 +292,7 @@ namespace GLOW2
                 baseDir + "03.bmp", 
                 baseDir + "04.bmp"
             };
-            restoredefaultyes_or_no rdyesorno = new restoredefaultyes_or_no();
+            YesorNo rdyesorno = new YesorNo();
             rdyesorno.ShowDialog();
             if (rdyesorno.GetResult())
             {

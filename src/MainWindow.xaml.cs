@@ -446,7 +446,7 @@ namespace GLOW2
                 last_mode = device.GetMode();
                 last_speed = device.GetSpeed();
                 last_light = device.GetLight();
-                last_MB = device.GetPwmIn();
+                last_MB = device.GetMotherboardIn();
                 device.SetRTC();
                 update();
                 wave = new AudioSpectrum();

@@ -23,7 +23,7 @@ namespace GLOW2
         // Used to eliminate incorrect return values ((消除錯誤返回值
         private int receiveErrorCoount;
         // 韌體版本
-        private int devicever=0;
+        public int devicever=0;
 
         // 處理 USB 事件，更新狀態畫面
         public event usbReceiveEvent usbEventUpdate;

@@ -24,6 +24,7 @@ namespace GLOW2
         public Setting(Collection<MMDevice> devices, int selectIndex)
         {
             InitializeComponent();
+            this.selectIndex = selectIndex;
             langagefile = new LangageFile();
             // Setting the index raises Language_SelectionChanged, which sets lang and the culture,
             // so Close stores the loaded choice unless the user picks another.

@@ -76,22 +76,31 @@ namespace GLOW2
         /// </summary>
         public static void PressMouseButton()
         {
-            panel.MouseMode ^= 1;
-            Broadcast(panel.StatusReport());
+            byte[] status;
+            lock (panel)
+            {
+                panel.MouseMode ^= 1;
+                status = panel.StatusReport();
+            }
+            Broadcast(status);
         }
 
         public void write(byte[] data)
         {
             if (!deviceConnected)
                 return;
-            byte[] reply;
+            byte[] reply, status = null;
             bool changed;
             lock (panel)
+            {
                 reply = panel.Handle(data, out changed);
+                if (changed)
+                    status = panel.StatusReport();
+            }
             if (reply != null)
                 Receive(reply);
-            if (changed)
-                Broadcast(panel.StatusReport());
+            if (status != null)
+                Broadcast(status);
         }
 
         public void close()
@@ -112,10 +121,12 @@ namespace GLOW2
         {
             HIDDevice[] handles;
             lock (openHandles)
+            {
+                openHandles.RemoveAll(handle => !handle.deviceConnected);
                 handles = openHandles.ToArray();
+            }
             foreach (HIDDevice handle in handles)
-                if (handle.deviceConnected)
-                    handle.Receive(report);
+                handle.Receive(report);
         }
     }
 

@@ -104,6 +104,8 @@ namespace GLOW2
             {
                 lastDeviceSelect = index;
 
+                if (wi != null)
+                    wi.Dispose();
                 wi = new WasapiLoopbackCapture(deviceCol[index]);
 
                 wi.DataAvailable += new EventHandler<WaveInEventArgs>(wi_DataAvailable);
@@ -151,7 +153,7 @@ namespace GLOW2
             if (inToggle == outToggle)
             {
                 if (sampleBytes == 4)
-                    bwp[inToggle].AddSamples(e.Buffer, 0, SAMPLE_SIZE * sampleBytes);
+                    bwp[inToggle].AddSamples(e.Buffer, 0, e.BytesRecorded);
                 else
                     bwp[inToggle].AddSamples(e.Buffer, 0, e.BytesRecorded);
 

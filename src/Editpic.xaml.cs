@@ -325,6 +325,7 @@ namespace GLOW2
                     // All four frames become dirty. Since update is then nonzero, the play
                     // settings are written too.
                     update |= (1 << i);
+                    bitmap.Dispose();
                 }
                 CheckBoxframe1.IsChecked = CheckBoxframe2.IsChecked = CheckBoxframe3.IsChecked = CheckBoxframe4.IsChecked = true;
                 SavetoRom.IsChecked = false;
@@ -389,6 +390,7 @@ namespace GLOW2
                     }
                 }
             }
+            bitmap.Dispose();
             SavetoRom.IsChecked = false;
             update |= (1 << currentFrameId);
         }
@@ -441,6 +443,7 @@ namespace GLOW2
                 }
             }
             bitmap.Save(savefileDialog.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
+            bitmap.Dispose();
         }
 
         private void SavetoRom_Check(object sender, RoutedEventArgs e)

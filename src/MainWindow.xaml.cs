@@ -91,13 +91,14 @@ namespace GLOW2
             };
             mask = new object[] { A, B, C, D, E, F, G, H, I, J, K };
 
-            // Single-instance guard by process name. A second copy shows a tray balloon, removes
-            // its icon and exits with code 1.
+            // Single-instance guard by process name. A second copy shows a tray balloon for 3 s,
+            // removes its icon and exits with code 1.
             string processName = Process.GetCurrentProcess().ProcessName;
             Process[] processes = Process.GetProcessesByName(processName);
             if (processes.Length > 1)
             {
                 nIcon.ShowBalloonTip(3000, Properties.Resources.jump, Properties.Resources.notice, System.Windows.Forms.ToolTipIcon.None);
+                System.Threading.Thread.Sleep(3000);
                 nIcon.Visible = false;
                 nIcon.Dispose();
                 WindowState = WindowState.Normal;
@@ -123,6 +124,8 @@ namespace GLOW2
 
         private void NotifyIcon1111_Click()
         {
+            if (nIcon.ContextMenu == nIconMenu)
+                return;
             nIcon.DoubleClick += new EventHandler(NotifyIcon1_Click);
             nIconMenuItem1.Index = 0;
             nIconMenuItem1.Text = Properties.Resources.Exit;
@@ -359,7 +362,7 @@ namespace GLOW2
                 }
                 ShowMouseStatus();
             }
-            else if (device.GetVer() < 8192 || device.GetVer() > 255)
+            else if (device.GetVer() < 8192 && device.GetVer() > 255)
             {
                 fanunable.Visibility = Visibility.Visible;
                 if (last_mode != device.GetMode() || last_speed != device.GetSpeed() || last_light != device.GetLight()
@@ -646,13 +649,13 @@ namespace GLOW2
             int index;
             string name = ((ToggleButton)sender).Name;
             byte[] nameBytes = Encoding.UTF8.GetBytes(name);
-            // Same name parsing as LightLV_Checked: "SpeedLV3" gives 3.
+            // Same name parsing as LightLV_Checked: "SpeedLV3" gives 3, device level 2.
             int level = nameBytes[name.Length - 1] - 48;
             for (index = 0; index < level; index++)
                 ((ToggleButton)speed_button[index]).IsChecked = true;
             for (; index < speed_button.Length; index++)
                 ((ToggleButton)speed_button[index]).IsChecked = false;
-            device.SetLight(level);
+            device.SetSpeed(level - 1);
             update();
         }
 
@@ -697,9 +700,9 @@ namespace GLOW2
         }
 
         /// <summary>
-        /// On suspend, audio capture and polling stop. The null checks cover a suspend before the
-        /// panel was ever opened. On resume the device is treated as disconnected and reopened
-        /// through open_timer.
+        /// On suspend, the panel handle is closed and audio capture and polling stop. The null
+        /// checks cover a suspend before the panel was ever opened. On resume the device is
+        /// treated as disconnected and reopened through open_timer.
         /// </summary>
         private void OnPowerChange(object s, PowerModeChangedEventArgs e)
         {
@@ -710,6 +713,8 @@ namespace GLOW2
                     open_timer.Start();
                     break;
                 case PowerModes.Suspend:
+                    if (device != null)
+                        device.Close();
                     if (wave != null)
                         wave.Stop();
                     if (refresh_timer != null)
@@ -756,7 +761,7 @@ namespace GLOW2
             // next poll.
             device.SetLightOff(0);
             LightClose.Visibility = Visibility.Hidden;
-            USBNonePanel.Visibility = Visibility.Hidden;
+            USBNonelight.Visibility = Visibility.Hidden;
         }
 
         private void Fandown_Click(object sender, RoutedEventArgs e)

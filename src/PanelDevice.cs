@@ -27,6 +27,7 @@ namespace GLOW2
         public const byte CmdDefault = 0x0A;
         public const byte CmdRtc = 0x0B;
         public const byte CmdSpectrum = 0x0C;
+        public const byte CmdSetSpeed = 0x0D;
         public const byte CmdGetHourglass = 0x10;
         public const byte CmdSetHourglass = 0x11;
         public const byte CmdGetMic = 0x12;
@@ -134,6 +135,11 @@ namespace GLOW2
         public void SetLight(int level)
         {
             Send(CmdSetLight, new byte[] { (byte)level });
+        }
+
+        public void SetSpeed(int level)
+        {
+            Send(CmdSetSpeed, new byte[] { (byte)level });
         }
 
         public void SetLightUpDown(int step)

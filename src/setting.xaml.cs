@@ -52,6 +52,7 @@ namespace GLOW2
             {
                 StartupCheck.IsChecked = false;
             }
+            rk.Close();
         }
 
         private void SetClose_Click(object sender, RoutedEventArgs e)

@@ -222,6 +222,9 @@ namespace GLOW2
                 case PanelDevice.CmdLightUpDown:
                     Light = Clamp(Light + (sbyte)data[2], 0, 6);
                     break;
+                case PanelDevice.CmdSetSpeed:
+                    Speed = Clamp(data[2], 0, 6);
+                    break;
                 case PanelDevice.CmdSpeedUpDown:
                     Speed = Clamp(Speed + (sbyte)data[2], 0, 6);
                     break;

@@ -70,6 +70,10 @@ namespace GLOW2.Tests
 
             device.SetLightUpDown(1);
             Assert.Equal(1, device.GetLight());
+
+            // A speed button sets the speed alone, to its 0-based level.
+            device.SetSpeed(2);
+            Assert.Equal(new[] { 1, 2 }, new[] { device.GetLight(), device.GetSpeed() });
         }
 
         [Fact]

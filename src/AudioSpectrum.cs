@@ -152,10 +152,7 @@ namespace GLOW2
             // read, then inToggle flips. Blocks arriving while a block is waiting are dropped.
             if (inToggle == outToggle)
             {
-                if (sampleBytes == 4)
-                    bwp[inToggle].AddSamples(e.Buffer, 0, e.BytesRecorded);
-                else
-                    bwp[inToggle].AddSamples(e.Buffer, 0, e.BytesRecorded);
+                bwp[inToggle].AddSamples(e.Buffer, 0, e.BytesRecorded);
 
                 inToggle ^= 1;
             }

@@ -20,7 +20,7 @@ namespace GLOW2
         private PanelDevice device;
         private System.Windows.Forms.Timer refresh_timer;
         private System.Windows.Forms.Timer open_timer;
-        private System.Windows.Forms.Timer window4_timer;
+        private System.Windows.Forms.Timer editor_timer;
         private object[] mode_button;
         private object[] mode_choose_button;
         private object[] border_button;
@@ -36,7 +36,7 @@ namespace GLOW2
         private int last_MB;
         private int last_MBPWM;
         private int colormode;
-        private int lightomoff;
+        private int last_lightoff;
         private int last_PWM;
         private int oldmouse;
         private int last_mblight;
@@ -117,12 +117,12 @@ namespace GLOW2
             if (args.Length == 2)
             {
                 WindowState = WindowState.Minimized;
-                NotifyIcon1111_Click();
+                SetupTrayMenu();
                 Hide();
             }
         }
 
-        private void NotifyIcon1111_Click()
+        private void SetupTrayMenu()
         {
             if (nIcon.ContextMenu == nIconMenu)
                 return;
@@ -305,14 +305,14 @@ namespace GLOW2
                 if (last_mode != device.GetMode() || last_speed != device.GetSpeed() || last_light != device.GetLight()
                     || last_MBPWM != device.GetPwmIn() || last_MB != device.GetMotherboardIn()
                     || colormode != device.GetModeColorId(last_mode) || last_PWM != device.GetPwmLevel()
-                    || lightomoff != device.GetLightOff() || last_mblight != device.GetDataSource()
+                    || last_lightoff != device.GetLightOff() || last_mblight != device.GetDataSource()
                     || last_mbpwm != device.GetPwmBypass())
                 {
-                    lightomoff = device.GetLightOff();
+                    last_lightoff = device.GetLightOff();
                     // While the light is off the cached values are left alone. The comparison
                     // above therefore keeps firing each tick, and the full refresh runs on the
                     // first tick after the light comes back.
-                    if (lightomoff == 1)
+                    if (last_lightoff == 1)
                     {
                         LightClose.Visibility = Visibility.Visible;
                         USBNonelight.Visibility = Visibility.Visible;
@@ -367,10 +367,10 @@ namespace GLOW2
                 fanunable.Visibility = Visibility.Visible;
                 if (last_mode != device.GetMode() || last_speed != device.GetSpeed() || last_light != device.GetLight()
                     || last_MB != device.GetMotherboardIn() || colormode != device.GetModeColorId(last_mode)
-                    || lightomoff != device.GetLightOff() || last_mblight != device.GetDataSource())
+                    || last_lightoff != device.GetLightOff() || last_mblight != device.GetDataSource())
                 {
-                    lightomoff = device.GetLightOff();
-                    if (lightomoff == 1)
+                    last_lightoff = device.GetLightOff();
+                    if (last_lightoff == 1)
                     {
                         LightClose.Visibility = Visibility.Visible;
                         USBNonelight.Visibility = Visibility.Visible;
@@ -419,9 +419,9 @@ namespace GLOW2
         /// handler returns first, so the "transferring" label can render before the modal dialog
         /// blocks. The refresh timer stopped in Edit_Click restarts only after the dialog closes.
         /// </summary>
-        private void window4_Start_Tick(object sender, EventArgs e)
+        private void editor_Start_Tick(object sender, EventArgs e)
         {
-            window4_timer.Stop();
+            editor_timer.Stop();
             Editpic editWindow = new Editpic();
             editWindow.ShowDialog();
             Edit.IsChecked = false;
@@ -462,11 +462,11 @@ namespace GLOW2
                 refresh_timer.Start();
 
                 // Created disabled; only Edit_Click starts it.
-                window4_timer = new System.Windows.Forms.Timer();
-                window4_timer.Interval = 100;
-                window4_timer.Tick += new EventHandler(window4_Start_Tick);
-                window4_timer.Enabled = false;
-                window4_timer.Stop();
+                editor_timer = new System.Windows.Forms.Timer();
+                editor_timer.Interval = 100;
+                editor_timer.Tick += new EventHandler(editor_Start_Tick);
+                editor_timer.Enabled = false;
+                editor_timer.Stop();
 
                 if (device.GetMode() == 3)
                 {
@@ -517,7 +517,7 @@ namespace GLOW2
         private void Close_button(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
-            NotifyIcon1111_Click();
+            SetupTrayMenu();
             Hide();
             nIcon.Visible = true;
         }
@@ -690,7 +690,7 @@ namespace GLOW2
             refresh_timer.Stop();
             Data_UsbNo.Visibility = Visibility.Hidden;
             Data.Content = Properties.Resources.Datatransferring;
-            window4_timer.Start();
+            editor_timer.Start();
         }
 
         private void timeDisplay_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -152,22 +152,21 @@ namespace GLOW2
             SavetoRom.IsChecked = false;
             // The frame is marked dirty before the tool runs, even when a fill changes nothing.
             update |= (1 << currentFrameId);
-            string ButtonString = ((ToggleButton)sender).Name.ToString();
+            string ButtonString = ((ToggleButton)sender).Name;
             byte[] PixelButton = System.Text.Encoding.UTF8.GetBytes(ButtonString);
-            // The name ends in a row letter, then a column digit: "PixelC5" gives x = 5 and row 2.
-            // Despite its name, column holds the row index.
-            char Linecode = (char)(PixelButton[ButtonString.Length - 1] - '0');
-            char column = (char)(PixelButton[ButtonString.Length - 2] - 'A');
+            // The name ends in a row letter, then a column digit: "PixelC5" gives row 2, column 5.
+            char column = (char)(PixelButton[ButtonString.Length - 1] - '0');
+            char row = (char)(PixelButton[ButtonString.Length - 2] - 'A');
             if (current_tool == 3) //using paint bucket to fill color
             {
                 // Colours are compared through the brush's string form, so only exact ARGB matches
                 // are filled.
-                original_color = ((ToggleButton)pixels[column, Linecode]).Background.ToString();
+                original_color = ((ToggleButton)pixels[row, column]).Background.ToString();
                 fill_color = ((ToggleButton)palette_color[current_palette]).Background;
                 // This check is required. If the fill colour equalled the target, every filled
                 // pixel would still match original_color and the recursion would never stop.
                 if (fill_color.ToString() != original_color)
-                    FloodingColor(Linecode, column);
+                    FloodingColor(column, row);
             }
             else if (current_tool == 2) //using pen and eraser to change color
             {
@@ -197,10 +196,10 @@ namespace GLOW2
 
         private void ChooseColor_Click(object sender, RoutedEventArgs e)
         {
-            string ToggleButton = ((ToggleButton)sender).Name.ToString();
-            byte[] PaletteButton = System.Text.Encoding.UTF8.GetBytes(ToggleButton);
+            string ButtonString = ((ToggleButton)sender).Name;
+            byte[] PaletteButton = System.Text.Encoding.UTF8.GetBytes(ButtonString);
             // The last two digits give the index: "PaletteColorButton17" gives 1*10 + 7 = 17.
-            int PaletteIndex = (PaletteButton[ToggleButton.Length - 2] - '0') * 10 + (PaletteButton[ToggleButton.Length - 1] - '0');
+            int PaletteIndex = (PaletteButton[ButtonString.Length - 2] - '0') * 10 + (PaletteButton[ButtonString.Length - 1] - '0');
             current_palette = PaletteIndex;
             //clean previous choice
             for (int i = 0; i < palette_color.Length; i++)
@@ -216,10 +215,10 @@ namespace GLOW2
 
         private void ChangeFrame_Click(object sender, RoutedEventArgs e)
         {
-            string ToggleButton = ((ToggleButton)sender).Name.ToString();
-            byte[] FrameButton = System.Text.Encoding.UTF8.GetBytes(ToggleButton);
+            string ButtonString = ((ToggleButton)sender).Name;
+            byte[] FrameButton = System.Text.Encoding.UTF8.GetBytes(ButtonString);
             // "Frame2" gives frame index 2.
-            char nextFrameId = (char)(FrameButton[ToggleButton.Length - 1] - '0');
+            char nextFrameId = (char)(FrameButton[ButtonString.Length - 1] - '0');
 
             //display choice
             ((ToggleButton)frame_button[currentFrameId]).IsChecked = true;
@@ -286,7 +285,7 @@ namespace GLOW2
         private void Restoredefault_Click(object sender, RoutedEventArgs e)
         {       
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string[] Testpic = new string[]{  
+            string[] defaultPictures = new string[]{  
                 baseDir + "01.bmp", 
                 baseDir + "02.bmp", 
                 baseDir + "03.bmp", 
@@ -300,7 +299,7 @@ namespace GLOW2
                 {
                     // Each default file must be at least 8 by 18 pixels. Only the top-left block
                     // is read, and GetPixel takes (x, y).
-                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(Testpic[i]);
+                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(defaultPictures[i]);
 
                     for (int y = 0; y < 18; y++)
                     {
@@ -334,14 +333,14 @@ namespace GLOW2
 
         private void ChooseTool_Click(object sender, RoutedEventArgs e)
         {
-            string ToggleButton = ((ToggleButton)sender).Name.ToString();
-            byte[] ToolButton = System.Text.Encoding.UTF8.GetBytes(ToggleButton);
+            string ButtonString = ((ToggleButton)sender).Name;
+            byte[] ToolButton = System.Text.Encoding.UTF8.GetBytes(ButtonString);
             // "Tool3" gives tool 3.
-            char nex_tool = (char)( ToolButton[ToggleButton.Length - 1] - '0');
+            char next_tool = (char)( ToolButton[ButtonString.Length - 1] - '0');
             if (current_tool > 0)
                 ((ToggleButton)tool_button[current_tool]).IsChecked = false;
 
-            current_tool = nex_tool;         
+            current_tool = next_tool;         
             ((ToggleButton)tool_button[current_tool]).IsChecked = true;
             
             if (current_tool == 1)
@@ -435,11 +434,8 @@ namespace GLOW2
             {
                 for (int x = 0; x < 8; x++)
                 {
-                    int searchIndex = (y * 8 + x) * 3;
                     Color color = ((SolidColorBrush)((ToggleButton)pixels[y, x]).Background).Color;
-                    byte[] colorbyte = new byte[] { color.R, color.G, color.B };
-                    System.Drawing.Color colorsa = System.Drawing.Color.FromArgb(colorbyte[0], colorbyte[1], colorbyte[2]);
-                    bitmap.SetPixel(x, y, colorsa);
+                    bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(color.R, color.G, color.B));
                 }
             }
             bitmap.Save(savefileDialog.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
@@ -453,7 +449,7 @@ namespace GLOW2
             {
                 int HourglassBitmap = 0;
                 int HourglassInterval;
-                if (!int.TryParse(IntervalTextBox.Text.ToString(), out HourglassInterval))
+                if (!int.TryParse(IntervalTextBox.Text, out HourglassInterval))
                 {
                     MessageBox.Show("Can not parse interval value!");
                     return;
@@ -541,8 +537,6 @@ namespace GLOW2
         }
         private void FanColor_Click(object sender, RoutedEventArgs e)
         {
-            string ButtonString = ((ToggleButton)sender).Name.ToString();
-            byte[] PixelButton = System.Text.Encoding.UTF8.GetBytes(ButtonString);
             // Only the pen paints here.
             if (current_tool == 1)
             {
@@ -589,10 +583,10 @@ namespace GLOW2
             // Only a parsed value that differs from the device's marks the settings dirty. "05"
             // differs as text but parses to 5, so an interval of 5 stays clean. Non-numeric text
             // marks nothing.
-            if (device.GetHourglassInterval().ToString() != IntervalTextBox.Text.ToString())
+            if (device.GetHourglassInterval().ToString() != IntervalTextBox.Text)
             {
                 int temp;
-                if (int.TryParse(IntervalTextBox.Text.ToString(), out temp))
+                if (int.TryParse(IntervalTextBox.Text, out temp))
                 {
                     if (temp != device.GetHourglassInterval())
                     {

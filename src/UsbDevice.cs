@@ -21,7 +21,7 @@ namespace GLOW2
         // true: read enable(、true:讀取致能
         private bool start_read;
         // Used to eliminate incorrect return values ((消除錯誤返回值
-        private int receiveErrorCoount;
+        private int receiveErrorCount;
         // 韌體版本
         public int devicever=0;
 
@@ -62,7 +62,7 @@ namespace GLOW2
             }
             message.CopyTo(rxData, 0);
             received = true;
-            receiveErrorCoount = 0;
+            receiveErrorCount = 0;
         }
         
         //-----(將該USB記憶體Lock 避免其他執行緒使用USB造成衝突
@@ -101,7 +101,7 @@ namespace GLOW2
             // On timeout rxData is zeroed, so an earlier reply is not mistaken for this one.
             for (int i = 0; i < rxData.Length; i++)
                 rxData[i] = 0;
-            receiveErrorCoount++;
+            receiveErrorCount++;
             return false;
         }
 

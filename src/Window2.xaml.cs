@@ -23,11 +23,11 @@ namespace GLOW2
             // exist in the XAML or FindName returns null.
             for (int i = 0; i < 8; i++)
             {
-                Label label123 = (Label)form1.FindName("testLabel" + i);
-                label123.Content = data[i].ToString();
+                Label label = (Label)form1.FindName("testLabel" + i);
+                label.Content = data[i].ToString();
 
-                ProgressBar bar123 = (ProgressBar)form1.FindName("pg" + i);
-                bar123.Value = data[i];
+                ProgressBar bar = (ProgressBar)form1.FindName("pg" + i);
+                bar.Value = data[i];
             }
         }
     }

@@ -349,8 +349,7 @@ namespace GLOW2
 
         public int DeviceCount()
         {
-            int count = devices.Count;
-            return count;
+            return devices.Count;
         }
 
         int sampleBytes = 4;   // 4 = speaker loopback, otherwise microphone

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
-using NAudio.Wave;
 
 namespace GLOW2
 {
@@ -84,9 +83,9 @@ namespace GLOW2
 
             TextBox sourceTextBox = (TextBox)sender;
 
-            string hslName = sourceTextBox.Name.ToString();
+            string hslName = sourceTextBox.Name;
             
-            if (int.TryParse(sourceTextBox.Text.ToString(), out int value) == false)
+            if (int.TryParse(sourceTextBox.Text, out int value) == false)
                 return;
 
             // An out-of-range entry is discarded, and every field is refreshed from the current
@@ -117,9 +116,9 @@ namespace GLOW2
 
             TextBox sourceTextBox = (TextBox)sender;
 
-            string rgbName = sourceTextBox.Name.ToString();
+            string rgbName = sourceTextBox.Name;
 
-            if (int.TryParse(sourceTextBox.Text.ToString(), out int value) == false)
+            if (int.TryParse(sourceTextBox.Text, out int value) == false)
                 return;
 
             if (value < 0 || value > 255)
